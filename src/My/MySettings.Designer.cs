@@ -1,0 +1,69 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Configuration;
+using System.ComponentModel.Design;
+using System.Diagnostics;
+using System.Resources;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.VisualBasic;
+using Microsoft.VisualBasic.ApplicationServices;
+using Microsoft.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.Logging;
+
+namespace TellyRestore.My
+{
+    [GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "16.4.0.0")]
+    [EditorBrowsable(EditorBrowsableState.Advanced)]
+    internal sealed class MySettings : ApplicationSettingsBase
+    {
+        private static bool addedHandler;
+        private static MySettings defaultInstance = (MySettings)SettingsBase.Synchronized((SettingsBase)new MySettings());
+        private static object addedHandlerLockObject = RuntimeHelpers.GetObjectValue(new object());
+
+        public MySettings()
+        {
+        }
+
+        [DebuggerNonUserCode]
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        private static void AutoSaveSettings(object sender, EventArgs e)
+        {
+            if (MyProject.Application.SaveMySettingsOnExit)
+            {
+                MySettingsProperty.Settings.Save();
+            }
+        }
+
+        public static MySettings Default
+        {
+            get
+            {
+                if (!addedHandler)
+                {
+                    object obj = addedHandlerLockObject;
+                    ObjectFlowControl.CheckForSyncLockOnValueType(obj);
+                    bool lockTaken = false;
+                    try
+                    {
+                        Monitor.Enter(obj, ref lockTaken);
+                        if (!addedHandler)
+                        {
+                            MyProject.Application.Shutdown += new ShutdownEventHandler(AutoSaveSettings);
+                            addedHandler = true;
+                        }
+                    }
+                    finally
+                    {
+                        if (lockTaken)
+                            Monitor.Exit(obj);
+                    }
+                }
+
+                return defaultInstance;
+            }
+        }
+    }
+}
