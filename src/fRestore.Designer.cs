@@ -10,6 +10,7 @@ using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Ionic.Zip;
+using FileIO = Microsoft.VisualBasic.FileIO;
 
 namespace TellyRestore
 {
