@@ -86,7 +86,8 @@ namespace TellyRestore
 
             try
             {
-                string backupPath = Strings.Trim(Strings.Split(ListBox1.SelectedItem.ToString(), " - ")[0]);
+                string item = ListBox1.SelectedItem.ToString();
+                string backupPath = Strings.Trim(Strings.Left(item, Strings.InStrRev(item, " - ") - 1));
                 backupPath = sAppDir + @"\Backup\" + backupPath;
                 string dumpFile = "";
                 string db_name;
@@ -196,7 +197,10 @@ namespace TellyRestore
                 process.StandardInput.Close();
             }
             process.WaitForExit();
+            int exitCode = process.ExitCode;
             process.Close();
+            if (exitCode != 0)
+                throw new Exception("mysql.exe exited with code " + exitCode + ".");
         }
 
         [DebuggerNonUserCode]

@@ -154,6 +154,14 @@ namespace TellyRestore.Tests
             Backup("TBak-shop-20261202.sbk", DateTime.Now, "shop.dump", Table + "INSERT INTO items VALUES (3, 'three');");
             Restore("TBak-shop-20261202.sbk");
             Assert.Equal("three\n", Query("SELECT name FROM za_data_shop.items ORDER BY id"));
+
+            string badDump = Path.Combine(AppDir, "bad.dump");
+            File.WriteAllText(badDump, Table + "INSERT INTO items VALUES (4,");
+            using (var form = new fRestore())
+            {
+                form.Show();
+                Assert.Throws<Exception>(() => form.RestoreDumpFile("za_data_shop", badDump));
+            }
         }
 
         [Fact]
