@@ -32,11 +32,11 @@ namespace TellyRestore
 
         public fRestore()
         {
-            Load += Form1_Load;
+            Load += fRestore_Load;
             InitializeComponent();
         }
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void fRestore_Load(object sender, EventArgs e)
         {
             sAppDir = My.MyProject.Application.Info.DirectoryPath;
 
