@@ -279,14 +279,11 @@ namespace TellyRestore
             [MethodImpl(MethodImplOptions.Synchronized)]
             set
             {
-                EventHandler handler = btnRestore_Click;
-                var button = _btnRestore;
-                if (button != null)
-                    button.Click -= handler;
+                if (_btnRestore != null)
+                    _btnRestore.Click -= btnRestore_Click;
                 _btnRestore = value;
-                button = _btnRestore;
-                if (button != null)
-                    button.Click += handler;
+                if (_btnRestore != null)
+                    _btnRestore.Click += btnRestore_Click;
             }
         }
 
@@ -300,14 +297,11 @@ namespace TellyRestore
             [MethodImpl(MethodImplOptions.Synchronized)]
             set
             {
-                EventHandler handler = btnExit_Click;
-                var button = _btnExit;
-                if (button != null)
-                    button.Click -= handler;
+                if (_btnExit != null)
+                    _btnExit.Click -= btnExit_Click;
                 _btnExit = value;
-                button = _btnExit;
-                if (button != null)
-                    button.Click += handler;
+                if (_btnExit != null)
+                    _btnExit.Click += btnExit_Click;
             }
         }
 
