@@ -65,9 +65,7 @@ namespace TellyRestore
             }
             catch (Exception ex)
             {
-                ProjectData.SetProjectError(ex);
                 Interaction.MsgBox("Error : " + ex.Message, MsgBoxStyle.OkOnly);
-                ProjectData.ClearProjectError();
             }
         }
 
@@ -140,9 +138,7 @@ namespace TellyRestore
                     }
                     catch (Exception ex)
                     {
-                        ProjectData.SetProjectError(ex);
                         Interaction.MsgBox("Error occured while restoring file.\r\n" + ex.Message, MsgBoxStyle.OkOnly);
-                        ProjectData.ClearProjectError();
                         return;
                     }
                 }
@@ -153,9 +149,7 @@ namespace TellyRestore
             }
             catch (Exception ex)
             {
-                ProjectData.SetProjectError(ex);
                 Interaction.MsgBox("Restore failed. Error occured while trying to restore file\r\n" + ex.Message, MsgBoxStyle.Critical);
-                ProjectData.ClearProjectError();
             }
         }
 
