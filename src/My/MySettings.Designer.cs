@@ -20,8 +20,8 @@ namespace TellyRestore.My
     internal sealed class MySettings : ApplicationSettingsBase
     {
         private static bool addedHandler;
-        private static MySettings defaultInstance = (MySettings)SettingsBase.Synchronized((SettingsBase)new MySettings());
-        private static object addedHandlerLockObject = RuntimeHelpers.GetObjectValue(new object());
+        private static MySettings defaultInstance = (MySettings)SettingsBase.Synchronized(new MySettings());
+        private static object addedHandlerLockObject = new object();
 
         public MySettings()
         {
@@ -43,22 +43,13 @@ namespace TellyRestore.My
             {
                 if (!addedHandler)
                 {
-                    object obj = addedHandlerLockObject;
-                    ObjectFlowControl.CheckForSyncLockOnValueType(obj);
-                    bool lockTaken = false;
-                    try
+                    lock (addedHandlerLockObject)
                     {
-                        Monitor.Enter(obj, ref lockTaken);
                         if (!addedHandler)
                         {
                             MyProject.Application.Shutdown += new ShutdownEventHandler(AutoSaveSettings);
                             addedHandler = true;
                         }
-                    }
-                    finally
-                    {
-                        if (lockTaken)
-                            Monitor.Exit(obj);
                     }
                 }
 
