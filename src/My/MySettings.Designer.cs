@@ -5,12 +5,9 @@ using System.Configuration;
 using System.ComponentModel.Design;
 using System.Diagnostics;
 using System.Resources;
-using System.Runtime.CompilerServices;
-using System.Threading;
 using System.Windows.Forms;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.ApplicationServices;
-using Microsoft.VisualBasic.CompilerServices;
 using Microsoft.VisualBasic.Logging;
 
 namespace TellyRestore.My
